@@ -8,10 +8,6 @@ using HarmonyLib;
 using Photon.Pun;
 using UnityEngine;
 using FreddyEnemy.AI;
-using Enemy = global::Enemy;
-using PlayerAvatar = global::PlayerAvatar;
-using GameManager = global::GameManager;
-using SemiFunc = global::SemiFunc;
 
 namespace FreddyEnemy_Patch
 {
