@@ -1,7 +1,6 @@
 // Stand-in for Photon PUN with no network: an RPC to All runs the named method of the view's component on
 // this client at once, one to Others reaches nobody here; every RPC sent is kept in sent.
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace Photon.Pun
@@ -17,7 +16,7 @@ namespace Photon.Pun
         {
             sent.Add($"{methodName} -> {target}");
             if (target == RpcTarget.All)
-                component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(component, parameters);
+                component.SendMessage(methodName, parameters);
         }
     }
 }

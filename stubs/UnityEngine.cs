@@ -9,9 +9,9 @@ namespace UnityEngine
     {
         public readonly Transform transform = new Transform();
 
-        public void SendMessage(string methodName)
+        public void SendMessage(string methodName, params object[] parameters)
         {
-            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null);
+            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, parameters);
         }
     }
 
