@@ -170,8 +170,8 @@ namespace FreddyEnemy_Patch
 
             // Update is expected to hold exactly three loop calls; a different count means the
             // game code changed and some loop sounds keep their old behaviour.
-            if (replaced != 3)
-                Log?.LogWarning($"AnimUpdateTranspiler: se reemplazaron {replaced}/3 llamadas de loops de sonido.");
+            if (replaced != replacements.Count)
+                Log?.LogWarning($"AnimUpdateTranspiler: se reemplazaron {replaced}/{replacements.Count} llamadas de loops de sonido.");
 
             return code;
         }
