@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -98,7 +97,7 @@ namespace FreddyEnemy_Patch
                     // Others get the impulse by RPC; this client already set attackImpulse
                     // directly above.
                     if (GameManager.Multiplayer() && photonView != null)
-                        photonView.RPC("AttackImpulseRPC", RpcTarget.Others, Array.Empty<object>());
+                        photonView.RPC("AttackImpulseRPC", RpcTarget.Others);
 
                     Vector3 hurtPos = target.transform.position;
                     // Hurt position is captured once so the damage and the hurt collider RPC use
@@ -109,8 +108,8 @@ namespace FreddyEnemy_Patch
                     // locally instead so single-player still shows the collider and zoom.
                     if (SemiFunc.IsMultiplayer() && photonView != null)
                     {
-                        photonView.RPC("ActivateHurtColliderRPC", RpcTarget.All, new object[] { hurtPos });
-                        photonView.RPC("FreddyZoomRPC", RpcTarget.All, Array.Empty<object>());
+                        photonView.RPC("ActivateHurtColliderRPC", RpcTarget.All, hurtPos);
+                        photonView.RPC("FreddyZoomRPC", RpcTarget.All);
                     }
                     else
                     {
@@ -131,7 +130,7 @@ namespace FreddyEnemy_Patch
                 if (StateTimer(instance) <= 0f)
                 {
                     if (SemiFunc.IsMultiplayer() && photonView != null)
-                        photonView.RPC("DisableMouthLightRPC", RpcTarget.All, Array.Empty<object>());
+                        photonView.RPC("DisableMouthLightRPC", RpcTarget.All);
                     else
                         DisableMouthLightMI.Invoke(instance, null);
 
